@@ -7,7 +7,6 @@ using System.Reflection;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Taf.Reflector;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Data;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {

@@ -1364,12 +1364,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
 			try
 			{
+				ValidationStatus validateStatus = ValidationStatus.OK;
 				if(!_bInlineRapidData)
 				{
                     string taskName = string.Empty;
                     string moduleName = string.Empty;
                     string faultString = string.Empty;
-                    ValidationStatus validateStatus = ValidationStatus.OK;
 
                     if (_valuetype == RapidData.ValueType.SessionValue)
                     {

@@ -1,7 +1,6 @@
 using System;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Tps.Resources.TpsCtrlRapidDataWrite.Rc;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
