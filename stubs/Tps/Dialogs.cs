@@ -241,7 +241,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         public void RemoveStringSelectorCmdBarItem()
         {
-            Menu.MenuItems.Remove(_selectorItem);
+            if (Menu.MenuItems.Contains(_selectorItem))
+                Menu.MenuItems.Remove(_selectorItem);
             _selector.Visible = _selectorTitle.Visible = false;
         }
 
