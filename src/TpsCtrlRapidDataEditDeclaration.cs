@@ -765,13 +765,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         continue;
                     _cbModules.Items.Add(new ComboItem(robSymbol.Name, robSymbol.Url));
                 }
-                setSelectedIndex(module, _cbModules);
-                parentURL.Append("/");
-                // This indexes by SelectedIndex, so it relies on setSelectedIndex having selected
-                // index 0 or a match; with no modules the index lookup throws and is handled by
-                // the catch below.
-                parentURL.Append(((ComboItem)_cbModules.Items[_cbModules.SelectedIndex]).Text);
-                UpdateRoutines(parentURL.ToString(), routine);
+                // With no module there is nothing to select and no routine to list; ShowMe then
+                // reports that no writeable module exists.
+                if (_cbModules.Items.Count > 0)
+                {
+                    setSelectedIndex(module, _cbModules);
+                    parentURL.Append("/");
+                    // This indexes by SelectedIndex, so it relies on setSelectedIndex having selected
+                    // index 0 or a match.
+                    parentURL.Append(((ComboItem)_cbModules.Items[_cbModules.SelectedIndex]).Text);
+                    UpdateRoutines(parentURL.ToString(), routine);
+                }
                 _cbModules.SelectedIndexChanged += new EventHandler(_cbModules_SelectedIndexChanged);
             }
             catch (GeneralException ex) { ExceptionHelp.ReThrowException(this, "UpdateModules", ex); }
