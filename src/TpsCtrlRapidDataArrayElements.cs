@@ -90,6 +90,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _tpsRM = new TpsResourceManager();
                 InitializeComponent();
                 _createCtrlsAndAdjustDerived();
+                ABBinit();
                 this.Name = "PrgDataArrEle";	//	needed for taf testing						
             }
             catch (Exception exc)
