@@ -212,14 +212,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				StringBuilder codeBase = new StringBuilder(
 					Path.GetDirectoryName(
-					Assembly.GetExecutingAssembly().GetName().CodeBase));
-				// The trailing backslash makes the result usable as a prefix for a file name.
-				codeBase.Append("\\");
+					Assembly.GetExecutingAssembly().Location));
+				// The trailing separator makes the result usable as a prefix for a file name.
+				codeBase.Append(Path.DirectorySeparatorChar);
 				string assemblyPath = codeBase.ToString();
-				if (assemblyPath.StartsWith("file:"))
-				{
-					assemblyPath = assemblyPath.Remove(0, 6);
-				}
 				assemblyPath = Path.GetFullPath(assemblyPath);
 				return assemblyPath;
 			}
