@@ -76,20 +76,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("T_ROB1/pos", MillimetreAdaption.Scope);
             ListView list = Find<ListView>(dialog).Single();
             Assert.Equal(3, list.Items.Count);
-            Assert.Equal(new[] { "p1:", "(p1)", "pos", "mm" }, Cells(list, 0));
-            Assert.Equal(new[] { " x :=", "1000", "num", "mm" }, Cells(list, 1));
-            Assert.Equal(new[] { " y :=", "2000", "num", "mm" }, Cells(list, 2));
+            Assert.Equal(new[] { "p1:", "(p1)", "pos", "mm" }, Row(list, 0));
+            Assert.Equal(new[] { " x :=", "1000", "num", "mm" }, Row(list, 1));
+            Assert.Equal(new[] { " y :=", "2000", "num", "mm" }, Row(list, 2));
 
             Tap(list, 1);
             Press(Find<TpsCtrlNumPadWrapper>(dialog).Single(), "5", "OK");
             Assert.Equal("5", list.Items[1].SubItems[1].Text);
             dialog.ActionItem.PerformClick();
             Assert.Equal("[0.005,2,3]", Read(Module1 + "/p1"));
-        }
-
-        private static string[] Cells(ListView list, int row)
-        {
-            return list.Items[row].SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
         }
     }
 }

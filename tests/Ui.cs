@@ -101,6 +101,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 .Invoke(list, new object[] { EventArgs.Empty });
         }
 
+        /// <summary>The texts of a row's cells.</summary>
+        protected static string[] Row(ListView list, int row)
+        {
+            return list.Items[row].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
+        }
+
         protected static MenuItem Item(Form form, string text)
         {
             return form.Menu.MenuItems.Cast<MenuItem>().First(i => i.Text == text);

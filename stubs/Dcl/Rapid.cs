@@ -137,11 +137,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     public class RoutineInfo
     {
-        private RoutineInfo(string url) { Url = url; }
+        private RoutineInfo() { }
 
-        public string Url { get; private set; }
-
-        public static RoutineInfo CreateFromUrl(string url) { return new RoutineInfo(url); }
+        public static RoutineInfo CreateFromUrl(string url) { return new RoutineInfo(); }
     }
 
     public class ModuleInfo

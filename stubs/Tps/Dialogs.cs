@@ -141,13 +141,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         public MessageBoxEventArgs(DialogResult dialogResult, string text, object tag)
         {
             DialogResult = dialogResult;
-            Text = text;
-            Tag = tag;
         }
 
         public DialogResult DialogResult { get; private set; }
-        public string Text { get; private set; }
-        public object Tag { get; private set; }
     }
 
     public static class GTPUMessageBox

@@ -87,14 +87,10 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
     {
         public TafReflectionMessage(string receiver, string message, object sender)
         {
-            Receiver = receiver;
             Message = message;
-            Sender = sender;
         }
 
-        public string Receiver { get; private set; }
         public string Message { get; private set; }
-        public object Sender { get; private set; }
     }
 
     public static class TafReflector
