@@ -160,6 +160,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void EditingAPersistentKeepsItsCurrentValue()
+        {
+            VirtualController.AddData("T_ROB1/Module1", SymbolType.Persistent, "num", "counter", "1");
+            using (RapidData data = new RapidData(Info(Module1 + "/counter")))
+                data.Write("9", RapidData.ValueType.PersistentValue);
+            TpsCtrlRapidDataEditDeclaration edit = Edit(Module1 + "/counter");
+            TypeName(edit, "total");
+            edit.ActionItem.PerformClick();
+            Assert.Equal("9", Read(Module1 + "/total", RapidData.ValueType.Declaration));
+        }
+
+        [Fact]
         public void AnArrayIsEditedOnlyAfterTheWarningAndATaskWithoutWritableModuleIsRefused()
         {
             VirtualController.AddData("T_ROB1/Module1", SymbolType.Variable, "num", "arr", "[1,2]", new[] { 2 });
