@@ -228,7 +228,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         public static Literal Parse(string text)
         {
             int position = 0;
-            Literal literal = ParseOne(text ?? string.Empty, ref position);
+            text = text ?? string.Empty;
+            Literal literal = ParseOne(text, ref position);
             SkipSpace(text, ref position);
             return literal != null && position == text.Length ? literal : null;
         }
