@@ -262,8 +262,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         private string[] Defaults()
         {
-            int count = _dimensions.Aggregate(1, (product, d) => product * d);
-            return Enumerable.Repeat(new RapidDataDefinition(string.Empty, _type).ToString(), count).ToArray();
+            return Enumerable.Repeat(new RapidDataDefinition(string.Empty, _type).ToString(), Elements(_dimensions, 0)).ToArray();
         }
 
         /// <summary>The element literals, in row-major order, of a value of the given dimensions.</summary>
@@ -289,9 +288,15 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             if (level == dimensions.Length)
                 return elements[offset];
-            int stride = dimensions.Skip(level + 1).Aggregate(1, (product, d) => product * d);
+            int stride = Elements(dimensions, level + 1);
             return "[" + string.Join(",", Enumerable.Range(0, dimensions[level])
                 .Select(i => Join(elements, dimensions, level + 1, offset + i * stride))) + "]";
+        }
+
+        /// <summary>How many elements the dimensions from level on hold.</summary>
+        internal static int Elements(int[] dimensions, int level)
+        {
+            return dimensions.Skip(level).Aggregate(1, (product, d) => product * d);
         }
     }
 
@@ -333,7 +338,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             if (index.Length != dimensions.Length || index.Where((i, level) => i < 1 || i > dimensions[level]).Any())
                 throw new GeneralException("Index out of range", DeclIndexOutOfRangeError);
-            return index.Select((i, level) => (i - 1) * dimensions.Skip(level + 1).Aggregate(1, (p, d) => p * d)).Sum();
+            return index.Select((i, level) => (i - 1) * Elements(dimensions, level + 1)).Sum();
         }
     }
 }

@@ -4,7 +4,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
@@ -367,10 +366,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         private void Store()
         {
-            int brace = _url.IndexOf('{');
-            string dataUrl = brace < 0 ? _url : _url.Substring(0, brace);
-            int[] index = brace < 0 ? null : _url.Substring(brace + 1).TrimEnd('}').Split(',').Select(int.Parse).ToArray();
-            using (RapidArrayData data = new RapidArrayData(RapidDataInfo.CreateFromUrl(dataUrl)))
+            int[] index;
+            VirtualController.Resolve(_url, out index);
+            using (RapidArrayData data = new RapidArrayData(RapidDataInfo.CreateFromUrl(_url)))
             {
                 data.Write(VirtualController.RobotPosition, RapidData.ValueType.Instance, index);
             }
