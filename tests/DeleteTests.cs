@@ -66,6 +66,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Answer("VIEWRDA_TXT_WARNING", "Yes");
             Assert.Equal(DialogResult.OK, delete.DialogResult);
             Assert.False(Exists(Module1 + "/n1"));
+            Assert.Equal(ExecutionStatus.Stopped, VirtualController.Execution);
         }
 
         [Fact]

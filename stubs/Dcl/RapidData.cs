@@ -185,9 +185,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             Perform(retry);
         }
 
+        /// <summary>Deletes the data; forced, it resets the program pointer first.</summary>
         public void Delete(bool retry)
         {
             Sym sym = NodeOrThrow();
+            if (retry)
+                VirtualController.Execution = ExecutionStatus.Stopped;
             CheckStopped(retry);
             sym.Remove();
         }
