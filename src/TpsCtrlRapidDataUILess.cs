@@ -510,7 +510,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
           // retry is false on the first try. It is true after the user accepts a program-pointer
           // reset, or after an AlreadyExists code.
+          string moduleUrl = _rapidData.RapidDataInfo.ModuleUrl;
           _rapidData.Delete(retry);
+          // A forced delete runs from the reset prompt, after Confirm_Close's sync has passed.
+          if (retry)
+          {
+            SyncPers(moduleUrl);
+          }
         }
       }
       catch (GeneralException geException)
@@ -569,8 +575,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
           // The module URL is read before base.ShowMe runs. base.ShowMe can delete the data and
           // dispose it through OnClosed, after which _rapidData is null or unusable.
           string moduleUrl = _rapidData.RapidDataInfo.ModuleUrl;
-          // The delete attempt, any reset prompt and OnClosed all run inside this call. SyncPers
-          // then runs right after it returns, even if a prompt is still open or the delete failed.
+          // The delete attempt and OnClosed run inside this call, and any reset prompt opens in it.
+          // SyncPers then runs right after it returns, even if the delete failed; a forced delete
+          // from the reset prompt syncs in DoAction.
           base.ShowMe(_parent);
           SyncPers(moduleUrl);
           return;

@@ -67,6 +67,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(DialogResult.OK, delete.DialogResult);
             Assert.False(Exists(Module1 + "/n1"));
             Assert.Equal(ExecutionStatus.Stopped, VirtualController.Execution);
+            using (Module module = new Module(ModuleInfo.CreateFromUrl(Module1)))
+                Assert.True(module.SyncPersStatus);
         }
 
         [Fact]
