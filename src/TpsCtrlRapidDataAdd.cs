@@ -138,6 +138,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							dvdu = start;
 						}
 					}
+					catch (GeneralException)
+					{
+						// A suggested module that does not exist is left to the task search below.
+					}
 					finally
 					{
 						if (rapid != null)
