@@ -37,8 +37,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		public ProcessAdaptionsHelper()
 		{
-			// A missing or unreadable file is swallowed, leaving an empty table, so every lookup
+			// A missing or unreadable file is traced, leaving an empty table, so every lookup
 			// reports the type as unknown.
+			XmlTextReader xmlReader = null;
 			try
 			{
 				// Allocate the hashtable
@@ -51,19 +52,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_xmlDoc.XmlResolver = null;
 				// The file name is appended straight to the directory, so GetXmlFileDirectory must
 				// return a path ending in a separator.
-				XmlTextReader xmlReader = new XmlTextReader(GetXmlFileDirectory() + "TpsProcessAdaptions.xml");
+				xmlReader = new XmlTextReader(GetXmlFileDirectory() + "TpsProcessAdaptions.xml");
 				xmlReader.XmlResolver = null;
 				_xmlDoc.Load(xmlReader);
 				// AssembleXml reads _xmlDoc, so it must run after Load and before _xmlDoc is
 				// cleared.
 				AssembleXml();
-				xmlReader.Close();
 				// After the constructor the document is not kept; only the hashtable is used.
 				_xmlDoc = null;
 			}
-			catch
+			catch(Exception ex)
 			{
-			}		
+				ExceptionHelp.TraceHandledSystemExceptions(this, "ProcessAdaptionsHelper", ex);
+			}
+			finally
+			{
+				if (xmlReader != null)
+					xmlReader.Close();
+			}
 		}
 
 		/// <summary>
@@ -241,6 +247,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 				for(int i = 0; i <= _xmlNodeList.Count - 1;i++)
 				{
+					// Comments and other nodes between the entries are not data type entries.
+					if (_xmlNodeList[i].NodeType != XmlNodeType.Element)
+						continue;
+
 					// _tpaElement is a struct, so each Add stores a copy and reusing the field
 					// across iterations does not alter earlier entries.
 					_tpaElement.Name = _xmlNodeList[i].Name;

@@ -181,9 +181,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_rData = new RapidData(rInfo);
 				}				
 
-				// Process data types get narrower columns and an extra unit column. Each call adds
-				// another unit header.
-				if (_procAdapHlp != null &&  _procAdapHlp.ContainsType(_rData.RapidDataInfo.DataType))
+				// Process data types get narrower columns and an extra unit column. The unit header
+				// is added once, though Undo and reactivation call Init again.
+				if (_procAdapHlp != null &&  _procAdapHlp.ContainsType(_rData.RapidDataInfo.DataType) && _listview.Columns.Count == 3)
 				{
 					_colName.Width = 210;
 					_colValue.Width = 180;
@@ -319,7 +319,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     Menu.MenuItems[2].Text = _tpsRM.GetString("COMMON_TXT_REFRESH");
                     Menu.MenuItems[2].Enabled = true;
                 }
-                if (_procAdapHlp != null && _procAdapHlp.ContainsType(_rData.RapidDataInfo.DataType))
+                // The unit header is added once, though the declaration dialog reuses this view.
+                if (_procAdapHlp != null && _procAdapHlp.ContainsType(_rData.RapidDataInfo.DataType) && _listview.Columns.Count == 3)
                 {
                     _colName.Width = 210;
                     _colValue.Width = 180;
@@ -1313,6 +1314,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				else
 				{
 					((ITpsCtrlRapidDataEditValueInternal)this).InitDecl(rdInfo,_stDisplayName);
+					_rData.ParentUrl = parentUrl;
 				}
 				if (selItIndex != -1)
 				{

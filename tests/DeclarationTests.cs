@@ -151,6 +151,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("/localhost/RAPID/T_ROB1/Module2/renamed", edit.RapidDataInfo.CompleteUrl);
             Assert.Equal(SymbolType.None, Info(Module1 + "/renamed").SymbolType);
 
+            // After a refused OK the chosen module stands on the data; refreshing the value keeps it.
+            VirtualController.AddData("T_ROB1/Module1", SymbolType.Variable, "num", "renamed", "0");
+            edit = Edit("/localhost/RAPID/T_ROB1/Module2/renamed");
+            Select(Named<ComboBox>(edit, "PrgDataEdDecModBtn"), "Module1");
+            edit.ActionItem.PerformClick();
+            Answer("VIEWRDA_TXT_RDATAHANDLINGERRORTITLE", "OK");
+            Item(edit, "VIEWRDA_TXT_CMDINITVAL").PerformClick();
+            TpsCtrlRapidDataEditValue viewer = Open<TpsCtrlRapidDataEditValue>();
+            Item(viewer, "COMMON_TXT_REFRESH").PerformClick();
+            Assert.Equal(Module1, Field<RapidData>(viewer, "_rData").ParentUrl);
+            viewer.CancelItem.PerformClick();
+            edit.CancelItem.PerformClick();
+
             edit = Edit("/localhost/RAPID/T_ROB1/Module2/renamed");
             Select(Field<ComboBox>(edit, "_cbTasks"), "T2");
             edit.ActionItem.PerformClick();
@@ -204,6 +217,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(Module1, TpsCtrlRapidDataAdd.GetValidDeclaringModule(Module1));
             Assert.Equal("/localhost/RAPID/T_ROB1/Sys", TpsCtrlRapidDataAdd.GetValidDeclaringModule("/localhost/RAPID/T_ROB1/Locked"));
             Assert.Equal("/localhost/RAPID/T2/Free", TpsCtrlRapidDataAdd.GetValidDeclaringModule("/localhost/RAPID/T2/Locked"));
+            Assert.Equal("/localhost/RAPID/T2/Free", TpsCtrlRapidDataAdd.GetValidDeclaringModule("/localhost/RAPID/T2/Missing"));
             Assert.Equal("", TpsCtrlRapidDataAdd.GetValidDeclaringModule("/localhost/RAPID/T3/Locked"));
         }
     }

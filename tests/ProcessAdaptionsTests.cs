@@ -36,7 +36,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
         public ProcessAdaptionsTests()
         {
-            File.WriteAllText(XmlFile, "<TpsProcessAdaptions><pos LoadAssembly=\"" + Package
+            File.WriteAllText(XmlFile, "<TpsProcessAdaptions><!-- pos in millimetres --><pos LoadAssembly=\"" + Package
                 + "\" Class=\"" + typeof(MillimetreAdaption).FullName + "\"/></TpsProcessAdaptions>");
         }
 
@@ -79,6 +79,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(new[] { "p1:", "(p1)", "pos", "mm" }, Row(list, 0));
             Assert.Equal(new[] { " x :=", "1000", "num", "mm" }, Row(list, 1));
             Assert.Equal(new[] { " y :=", "2000", "num", "mm" }, Row(list, 2));
+            Item(dialog, "COMMON_TXT_UNDO").PerformClick();
+            Assert.Equal(4, list.Columns.Count);
 
             Tap(list, 1);
             Press(Find<TpsCtrlNumPadWrapper>(dialog).Single(), "5", "OK");
