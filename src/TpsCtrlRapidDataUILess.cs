@@ -205,12 +205,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
       {
         // Splits the parent URL on '/' and takes the third segment as the task name. A URL with
         // fewer than three segments throws IndexOutOfRangeException, and the catch below reports
-        // it.
-        String mess = _rapidData.ParentUrl;
-        String[] xx = mess.Split('/');
-        _tInfo = new TaskInfo(xx[2]);
+        // it. Without data the task of an earlier prompt, if any, is named.
+        if (_rapidData != null)
+        {
+          String mess = _rapidData.ParentUrl;
+          String[] xx = mess.Split('/');
+          _tInfo = new TaskInfo(xx[2]);
+        }
         String str = String.Format(
-            _tpsRM.GetString("VIEWRDA_TXT_RESETPP"), _tInfo.Name);
+            _tpsRM.GetString("VIEWRDA_TXT_RESETPP"), _tInfo != null ? _tInfo.Name : String.Empty);
         String strHeader = _tpsRM.GetString("VIEWRDA_TXT_WARNING");
         GTPUMessageBox.Show(
             _parent,
@@ -261,8 +264,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         // shown, and its answer becomes the result.
         if (_rapidData == null)
         {
-          // _rapidData is null on this path, so ShowResetPPMsg reads ParentUrl from a null
-          // reference and ends up in its own catch.
           ShowResetPPMsg(ResetPP_CloseReturn);
           return;
         }

@@ -27,6 +27,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.True(closed);
             Assert.Equal(DialogResult.Cancel, write.DialogResult);
             Assert.Equal("7", Read(Module1 + "/reg1"));
+
+            // Shown again after closing, without data, only the reset prompt decides the result.
+            closed = false;
+            write.ShowMe(Host);
+            Answer("VIEWRDA_TXT_WARNING", "No");
+            Assert.True(closed);
+            Assert.Equal(DialogResult.No, write.DialogResult);
         }
     }
 }
