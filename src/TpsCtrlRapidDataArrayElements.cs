@@ -606,7 +606,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _listView.Scrollable = true;
                 _listView.ShowNumberOfItems = true;
                 _listView.ShowSelection = true;
-                _listView.Sorting = DRAVEVIO.Robotics.Tps.Windows.Forms.SortOrder.Ascending;
+                _listView.Sorting = DRAVEVIO.Robotics.Tps.Windows.Forms.SortOrder.None;
                 ColumnHeader column = new ColumnHeader();
                 column.Width = 200;
                 column.Text = _tpsRM.GetString("VIEWRDA_TXT_RDAARRELEMTCLMN1");

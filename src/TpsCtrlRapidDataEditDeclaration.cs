@@ -1575,6 +1575,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         if (!_newRadidData)//IF new RD we shouldn't delete
                         {
                             RapidData _rapidDataTmp = null;
+                            bool oldDeleted = false;
                             try
                             {
                                 String prnt = "";
@@ -1593,6 +1594,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 _rapidDataTmp.ParentUrl = _rapidDataTmp.RapidDataInfo.ModuleUrl;
                                 prnt = _rapidDataTmp.ParentUrl;
                                 _rapidDataTmp.Delete(true);
+                                oldDeleted = true;
                                 // Deleting a persistent changes the module's persistent data, so a
                                 // running program is synchronized again right after the delete.
                                 SyncPers(prnt);
@@ -1636,6 +1638,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             catch (Exception ex)
                             {
                                 ExceptionHelp.HandleException(this, "ActionItem_Click", ex, " Could not delete old RapidData! ");
+                                // The old declaration was not deleted, so nothing is written.
+                                if (!oldDeleted)
+                                    return;
                             }
                             finally
                             {
