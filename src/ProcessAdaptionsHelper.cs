@@ -193,13 +193,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// is only traced, and null is returned.
 				TpsProcessAdaptElement tpaElem =
 					GetTpaElement(dataType);
-				Assembly asbly = TafAssembly.Load(tpaElem.LoadAssembly);
-				Type type = asbly.GetType(tpaElem.Class);
+				Assembly assembly = TafAssembly.Load(tpaElem.LoadAssembly);
+				Type type = assembly.GetType(tpaElem.Class);
 				// The registered class must derive from TpsProcessAdaptions and have a public
 				// parameterless constructor; otherwise null is returned.
-				TpsProcessAdaptions tcrd = (TpsProcessAdaptions)
+				return (TpsProcessAdaptions)
 					Activator.CreateInstance(type);
-				return tcrd;
 			}
 			catch(Exception ex)
 			{

@@ -78,7 +78,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                this.Text = (string)_tpsRM.GetString("VIEWRDA_TXT_ADDDATADEC");
+                this.Text = _tpsRM.GetString("VIEWRDA_TXT_ADDDATADEC");
                 _rapidData = new RapidData(dataType, parentUrl, datatypeUrl, posDeclOrgData);
                 // The parent url is assigned again after construction so that ParentUrl is sure to
                 // hold the given value.
@@ -101,7 +101,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <returns>The url of the valid module. String.Empty if there is no valid module.</returns>
         public static string GetValidDeclaringModule(string suggestedUrl)
         {
-            string dvdu = string.Empty;
+            string validModuleUrl = string.Empty;
             try
             {
 				string start;
@@ -126,16 +126,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// The module is looked up without the controller part, so the url does not
 					// begin with '/'.
-					string datasUrl = string.Format("{0}/{1}/{2}", urlParts[1], urlParts[2], urlParts[3]);
+					string moduleUrl = string.Format("{0}/{1}/{2}", urlParts[1], urlParts[2], urlParts[3]);
 					Rapid rapid = new Rapid();
 					try
 					{
 						// A module that is read-only or view-only cannot take a new declaration,
 						// so it is not returned.
-						ModuleInfo module = new ModuleInfo(rapid.GetRobSymbolDynamic(datasUrl));
+						ModuleInfo module = new ModuleInfo(rapid.GetRobSymbolDynamic(moduleUrl));
 						if (!module.IsReadOnly && !module.IsViewOnly)
 						{
-							dvdu = start;
+							validModuleUrl = start;
 						}
 					}
 					catch (GeneralException)
@@ -150,12 +150,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				// Reached when the suggested module was missing, not writable, or too short to
 				// name a module; it needs at least a controller and a task.
-				if (dvdu == string.Empty && urlParts.Length >= 3)
+				if (validModuleUrl == string.Empty && urlParts.Length >= 3)
                 {
                     // Unlike the module lookup above, this url keeps the leading '/' and the first
                     // part.
                     string fromTask = string.Format("/{0}/{1}/{2}", urlParts[0], urlParts[1], urlParts[2]);
-                    dvdu = _getFirstValidWriteableModule(fromTask);
+                    validModuleUrl = _getFirstValidWriteableModule(fromTask);
                 }
             }
             catch (GeneralException exc)
@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 ExceptionHelp.GenerateException(FILENAME, "GetValidDeclaringModule", ex);
             }
-            return dvdu;
+            return validModuleUrl;
         }
         /// <summary>
         /// Returns the url of the first system module in the task that is neither read-only nor
@@ -175,7 +175,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         private static string _getFirstValidWriteableModule(string taskUrl)
         {
-            string dvdu = string.Empty;
+            string validModuleUrl = string.Empty;
             try
             {
                 RobSymbolDynamic[] symList;
@@ -218,12 +218,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             ModuleInfo mod = new ModuleInfo(rapid.GetRobSymbolDynamic(sym.Url));
                             if ((mod.Type == ModuleType.SystemModule) && (!mod.IsReadOnly) && (!mod.IsViewOnly))
                             {
-                                dvdu = mod.Url;
+                                validModuleUrl = mod.Url;
                                 break;
                             }
                         }
                     }
-                    if (dvdu == string.Empty)
+                    if (validModuleUrl == string.Empty)
                     {
                         // Second pass, used only when no writable system module was found.
                         foreach (RobSymbolDynamic sym in symList)
@@ -233,7 +233,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 ModuleInfo mod = new ModuleInfo(rapid.GetRobSymbolDynamic(sym.Url));
                                 if ((mod.Type == ModuleType.TaskModule) && (!mod.IsReadOnly) && (!mod.IsViewOnly))
                                 {
-                                    dvdu = mod.Url;
+                                    validModuleUrl = mod.Url;
                                     break;
                                 }
                             }
@@ -254,7 +254,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 ExceptionHelp.GenerateException(FILENAME, "_getFirstValidWriteableModule", ex);
             }
-            return dvdu;
+            return validModuleUrl;
         }
     }
 }

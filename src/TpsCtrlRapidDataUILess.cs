@@ -208,9 +208,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         // it. Without data the task of an earlier prompt, if any, is named.
         if (_rapidData != null)
         {
-          String mess = _rapidData.ParentUrl;
-          String[] xx = mess.Split('/');
-          _tInfo = new TaskInfo(xx[2]);
+          String parentUrl = _rapidData.ParentUrl;
+          String[] urlParts = parentUrl.Split('/');
+          _tInfo = new TaskInfo(urlParts[2]);
         }
         String str = String.Format(
             _tpsRM.GetString("VIEWRDA_TXT_RESETPP"), _tInfo != null ? _tInfo.Name : String.Empty);
@@ -282,8 +282,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             // AlreadyExists skips the prompt. It acts as if the user had already answered Yes and
             // retries the action with retry set to true straight away.
             case ReturnCodeRobAPI.AlreadyExists:
-              MessageBoxEventArgs me1 = new MessageBoxEventArgs(DialogResult.Yes, String.Empty, null);
-              ResetPP_Close(null, me1);
+              ResetPP_Close(null, new MessageBoxEventArgs(DialogResult.Yes, String.Empty, null));
               break;
             case ReturnCodeRobAPI.CouldNotConvertData:
             case ReturnCodeRobAPI.InvalidValue:
