@@ -176,7 +176,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 							// A zero size is sent into the same catch as a parse failure, so it
 							// gets the same message naming its row.
-							if((int)item.Tag == (int)0)
+							if((int)item.Tag == 0)
 							{
 								throw new Exception();
 							}

@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     public struct RapidDataArrayElementInfo
     {
         private RapidDataInfo _rdInfo;
-        private int[] _elementP;
+        private int[] _element;
         /// <summary>
         /// Constuctor.
         /// </summary>
@@ -32,14 +32,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _rdInfo = dataInfo;
             // A null elementIndex throws here, before the try block, and is not reported through
             // ExceptionHelp.
-            _elementP = new int[elementIndex.Length];
+            _element = new int[elementIndex.Length];
             try
             {
-                elementIndex.CopyTo(_elementP, 0);
+                elementIndex.CopyTo(_element, 0);
             }
-            catch (Exception exception1)
+            catch (Exception exc)
             {
-                ExceptionHelp.GenerateException("RapidDataArrayElementInfo", "RapidDataArrayElementInfo", exception1);
+                ExceptionHelp.GenerateException("RapidDataArrayElementInfo", "RapidDataArrayElementInfo", exc);
             }
         }
         /// <summary>
@@ -54,7 +54,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         public int[] Element
         {
-            get { return _elementP; }
+            get { return _element; }
         }
     }
     /// <summary>
@@ -193,16 +193,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// least one index, because the Remove call drops the last character either way, and with
         /// no index that is the "{" itself.
         /// </summary>
-        private string _creataIndexedUrl(string symbolUrl, int[] element)
+        private string _createIndexedUrl(string symbolUrl, int[] element)
         {
             StringBuilder indexedString = new StringBuilder();
             try
             {
                 indexedString.Append(symbolUrl);
                 indexedString.Append("{");
-                foreach (int elementP in element)
+                foreach (int index in element)
                 {
-                    indexedString.Append(elementP.ToString());
+                    indexedString.Append(index.ToString());
                     indexedString.Append(",");
                 }
                 indexedString.Remove((indexedString.Length - 1), 1);
@@ -210,11 +210,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (GeneralException exc)
             {
-                ExceptionHelp.ReThrowException(this, "_creataIndexedUrl", exc);
+                ExceptionHelp.ReThrowException(this, "_createIndexedUrl", exc);
             }
             catch (Exception ex)
             {
-                ExceptionHelp.GenerateException(this, "_creataIndexedUrl", ex);
+                ExceptionHelp.GenerateException(this, "_createIndexedUrl", ex);
             }
             return indexedString.ToString();
         }
@@ -226,9 +226,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // no double-click mode.
                 if (rdi.ModuleUrl != string.Empty && rdi.ModuleUrl.IndexOf("#SYS")<0)
                 {
-                    using (Rapid rapiDclModul = new Rapid())
+                    using (Rapid rapid = new Rapid())
                     {
-                        ModuleInfo module = new ModuleInfo(rapiDclModul.GetRobSymbolDynamic(rdi.ModuleUrl));
+                        ModuleInfo module = new ModuleInfo(rapid.GetRobSymbolDynamic(rdi.ModuleUrl));
                         if (rdi.DataType == "robtarget" || rdi.DataType == "jointtarget")
                         {
                             // The ModPos item is shown only for robtarget or jointtarget data in a
@@ -310,13 +310,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 value = data.Read(_valueType, index);
                                 item.SubItems.Add(value);
                             }
-                            catch (GeneralException exception1)
+                            catch (GeneralException exc)
                             {
                                 // A failed read only marks this element "N/A" and is traced, so
                                 // one unreadable element does not stop the rest of the list from
                                 // loading.
                                 item.SubItems.Add("N/A");
-                                ExceptionHelp.TraceHandledSystemExceptions(this, "_init", exception1, " Could not read array data from: " + data.RapidDataInfo.Url + " ");
+                                ExceptionHelp.TraceHandledSystemExceptions(this, "_init", exc, " Could not read array data from: " + data.RapidDataInfo.Url + " ");
                             }
                         }
                         else
@@ -376,19 +376,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         private int _checkSum(int[] array)
         {
-            int _cS = 0;
+            int sum = 0;
             try
             {
                 for (int i = 0; i < array.Length; i++)
                 {
-                    _cS += array[i];
+                    sum += array[i];
                 }
             }
             catch (Exception exc)
             {
                 ExceptionHelp.GenerateException(this, "_checkSum", exc);
             }
-            return _cS;
+            return sum;
         }
         /// <summary>
         /// Steps index to the next element in row-major order, with the last dimension changing
@@ -532,7 +532,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (_listView.SelectedItem.Tag is RapidDataArrayElementInfo)
                 {
                     RapidDataArrayElementInfo info = (RapidDataArrayElementInfo)_listView.SelectedItem.Tag;
-                    modPos = new TpsCtrlModPos(_creataIndexedUrl(info.RapidDataInfo.Url, info.Element));
+                    modPos = new TpsCtrlModPos(_createIndexedUrl(info.RapidDataInfo.Url, info.Element));
                     modPos.ActiveRapidScope(
                         TaskInfo.CreateFromUrl(DclBase.ControllerUrl + "/" + info.RapidDataInfo.TaskUrl),
                         ModuleInfo.CreateFromUrl(DclBase.ControllerUrl + "/" + info.RapidDataInfo.ModuleUrl),
@@ -572,9 +572,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             value = data.Read(_valueType, ((RapidDataArrayElementInfo)_listView.SelectedItem.Tag).Element);
                         }
-                        catch (GeneralException exception1)
+                        catch (GeneralException exc)
                         {
-                            ExceptionHelp.TraceHandledSystemExceptions(this, "_onModPosDlg_Closed", exception1, " Could not read array data from: " + data.RapidDataInfo.Url + " ");
+                            ExceptionHelp.TraceHandledSystemExceptions(this, "_onModPosDlg_Closed", exc, " Could not read array data from: " + data.RapidDataInfo.Url + " ");
                         }
                     }
                     UpdateSelectedElement(value);
