@@ -84,16 +84,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
         }
 
-		/// <param name="stRadpidDatavalue">Cannot be null</param>
+		/// <param name="rapidDataValue">Cannot be null</param>
 		/// <param name="dataType">Cannot be null</param>
 		/// <param name="name">Cannot be null</param>
-		public void Initialize(string stRadpidDatavalue, string dataType, string name)
+		public void Initialize(string rapidDataValue, string dataType, string name)
 		{
 			// Fills the list from a value string without reading from the controller. OK then
 			// returns only the text, with no validation or write.
-			if ( stRadpidDatavalue == null )
+			if ( rapidDataValue == null )
 			{
-				throw new ArgumentNullException("stRadpidDatavalue","Initialize");
+				throw new ArgumentNullException("rapidDataValue","Initialize");
 			}
             if ( dataType == null )
             {
@@ -116,16 +116,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 
 				_rData = new RapidData(dataType);
-				RapidDataDefinition rData = _rData.GetDataTypeDefinition();
+				RapidDataDefinition rdd = _rData.GetDataTypeDefinition();
 				_listview.Items.Clear();
 
 				_listview.SuspendLayout();
-				ArrayList _items = new ArrayList();			
-				rData.FillFromString(stRadpidDatavalue);
+				ArrayList items = new ArrayList();			
+				rdd.FillFromString(rapidDataValue);
 				
 				_dataWritable = true;
-				_GatherRapidData(rData, ref _items, 0);
-				foreach (ListViewItem item in _items)
+				_GatherRapidData(rdd, ref items, 0);
+				foreach (ListViewItem item in items)
 				{
 					_listview.Items.Add(item);
 				}
@@ -362,9 +362,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // The Rapid Data may no longer exist. Give the user the option to exit the view.
                 if (fixedInfo.SymbolType == SymbolType.Undefined)
                 {
-                     MessageBoxEventHandler e = new MessageBoxEventHandler(_onDataNoLongerExistAnswer);
 			         GTPUMessageBox.Show(this,
-                        e,
+                        new MessageBoxEventHandler(_onDataNoLongerExistAnswer),
                          string.Format(_tpsRM.GetString("VIEWRDA_TXT_DELBYOTHERCL"), _rData.Name),
                          _tpsRM.GetString("VIEWRDA_TXT_DATADEL"),
                          MessageBoxIcon.Error,
@@ -442,9 +441,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			try
 			{
 				string url = parentUrl.Trim('/');
-				string[] tmp = url.Split('/');
+				string[] urlParts = url.Split('/');
 				// Example: "/RAPID/T_ROB1/Module1/x/" becomes "/RAPID/T_ROB1/Module1/x".
-				url = string.Format("/{0}/{1}/{2}/{3}", tmp[0], tmp[1], tmp[2], tmp[3]);			
+				url = string.Format("/{0}/{1}/{2}/{3}", urlParts[0], urlParts[1], urlParts[2], urlParts[3]);			
 				using (Module module = new Module(ModuleInfo.CreateFromUrl(url)))
 				{
 					ModuleAttributes attribs = module.Attributes;
@@ -714,12 +713,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// Update data values of all items
                 foreach (ListViewItem item in _listview.Items)
                 {
-                    RapidDataDefinition rData = (RapidDataDefinition)item.Tag;
+                    RapidDataDefinition rdd = (RapidDataDefinition)item.Tag;
                     if (_procAdaptBase != null)
                     {
-                        if (rData.BaseDataType.SymbolType == SymbolType.FixedValueBranch)
+                        if (rdd.BaseDataType.SymbolType == SymbolType.FixedValueBranch)
                         {
-                            item.SubItems[1].Text = _procAdaptBase.FilterValueString(rData);
+                            item.SubItems[1].Text = _procAdaptBase.FilterValueString(rdd);
                         }
                         else
                         {
@@ -729,8 +728,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                             else
                             {
-                                string tmp = _procAdaptBase.ConvertData(rData, TpsProcessAdaptions.ConvertOperation.FromSIUnits);
-                                item.SubItems[1].Text = tmp; ;
+                                item.SubItems[1].Text = _procAdaptBase.ConvertData(rdd, TpsProcessAdaptions.ConvertOperation.FromSIUnits);
                             }
                         }
                     }
@@ -742,7 +740,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                         else
                         {
-                            item.SubItems[1].Text = rData.ToString("G9");
+                            item.SubItems[1].Text = rdd.ToString("G9");
 						}
                     }
                 }
@@ -781,9 +779,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				_listview.Items.Clear();
 				_listview.SuspendLayout();
-				ArrayList _items = new ArrayList();
-				RapidDataDefinition rData = _rData.GetDataTypeDefinition();
-				_parentSymbol = rData;
+				ArrayList items = new ArrayList();
+				RapidDataDefinition rdd = _rData.GetDataTypeDefinition();
+				_parentSymbol = rdd;
                 string value = fillValue;
                 if (value == string.Empty)
                 {
@@ -807,11 +805,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 try
                 {
-                    rData.FillFromString(value);
+                    rdd.FillFromString(value);
                 }
                 catch (Exception)
                 {
-                    throw new ArgumentException(string.Format(" Could not fill datatype '{0}' with value string '{1}'", rData.BaseDataType.Name, value));
+                    throw new ArgumentException(string.Format(" Could not fill datatype '{0}' with value string '{1}'", rdd.BaseDataType.Name, value));
                 }				
 				// Any previous adaption handle is disposed before a new one is taken, because the
 				// data type may have changed between calls.
@@ -819,7 +817,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					if (_procAdaptBase != null)
 					{
-                        ((IDisposable)(_procAdaptBase as IDisposable))?.Dispose();
+                        (_procAdaptBase as IDisposable)?.Dispose();
                     }
 					if (_procAdapHlp.ContainsType(_rData.RapidDataInfo.DataType))
 					{
@@ -849,14 +847,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				// _procAdaptBase must be set before gathering, because the filters and unit
 				// conversion in _GatherRapidData depend on it.
-				_GatherRapidData(rData, ref _items, 0);
+				_GatherRapidData(rdd, ref items, 0);
 
 				// Change display name on pfopose 'item'
                 if (_valuetype == RapidData.ValueType.SessionValue)
                 {
-                    ((ListViewItem)_items[0]).SubItems[0].Text = _stDisplayName + " :=";
+                    ((ListViewItem)items[0]).SubItems[0].Text = _stDisplayName + " :=";
                 }				
-				foreach (ListViewItem item in _items)
+				foreach (ListViewItem item in items)
 				{
 					_listview.Items.Add(item);
 				}
@@ -952,8 +950,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						{
 							if(_procAdaptBase != null)
 							{
-								string tmp = _procAdaptBase.ConvertData(rdDef, TpsProcessAdaptions.ConvertOperation.FromSIUnits);
-								newItem.SubItems.Add(tmp);
+								newItem.SubItems.Add(_procAdaptBase.ConvertData(rdDef, TpsProcessAdaptions.ConvertOperation.FromSIUnits));
 							}
 							else
 							{								
@@ -1029,10 +1026,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					url = url.Substring(index);
 	                
-					string[] tmpArray = url.Split('/');
+					string[] urlParts = url.Split('/');
 
-					if( tmpArray.Length > 1 ){ taskName = tmpArray[1]; }
-					if( tmpArray.Length > 2 ){ moduleName = tmpArray[2]; }				
+					if( urlParts.Length > 1 ){ taskName = urlParts[1]; }
+					if( urlParts.Length > 2 ){ moduleName = urlParts[2]; }				
 	            }				
 			}
 			catch (Exception e)
@@ -1132,9 +1129,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
 					if(_dclController.OperatingMode == Controller.OperatingModeType.ManualFullSpeed)
 					{
-						MessageBoxEventHandler e = new MessageBoxEventHandler(_closeView);					
 						GTPUMessageBox.Show(this,
-							e,
+							new MessageBoxEventHandler(_closeView),
 							_tpsRM.GetString("COMMON_TXT_INMANAULFULLSPEED"),
 							_tpsRM.GetString("COMMON_TXT_INMANAULFULLSPEEDTITLE"),
 							MessageBoxIcon.Warning,
@@ -1159,7 +1155,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // one.
                         if (_procAdaptBase != null)
                         {
-                            aString = _procAdaptBase.ConvertData((RapidDataDefinition)_active_listitem.Tag, TpsProcessAdaptions.ConvertOperation.ToSIUnits);;
+                            aString = _procAdaptBase.ConvertData((RapidDataDefinition)_active_listitem.Tag, TpsProcessAdaptions.ConvertOperation.ToSIUnits);
                             // Give back temporarily and let the existing cast code check the string instead (by giving it back).
                             ((RapidDataDefinition)_active_listitem.Tag).Value = aString;
                         }
