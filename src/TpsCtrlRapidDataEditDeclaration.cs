@@ -35,7 +35,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private Label _lbModule = null;
         private Label _lbRoutine = null;
         private Label _lbDim = null;
-        private MenuItem _cbiDelcValue = null;
+        private MenuItem _cbiDeclValue = null;
         private ComboBox _cbScope = null;
         private ComboBox _cbDeclType = null;
         private ComboBox _cbTasks = null;
@@ -202,7 +202,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // This reads _rapidData rather than the rapidData argument; the public Init sets
                 // both to the same object before calling here.
                 _bInitialValPossible = InitialValPossible(_rapidData);
-                _cbiDelcValue.Enabled = _bInitialValPossible;
+                _cbiDeclValue.Enabled = _bInitialValPossible;
 
                 _lbDataType.Text = String.Format("{0} {1}", _tpsRM.GetString("VIEWRDA_TXT_DATATYPE"), 
                     rapidData.RapidDataInfo.DataType);
@@ -598,16 +598,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 //MainMenus
                 Menu = new MainMenu();
 
-                _cbiDelcValue = new MenuItem(_tpsRM.GetString("VIEWRDA_TXT_CMDINITVAL"));
-                _cbiDelcValue.Click += new EventHandler(_OnCmdDeclValue);
-                Menu.MenuItems.Add(_cbiDelcValue);
+                _cbiDeclValue = new MenuItem(_tpsRM.GetString("VIEWRDA_TXT_CMDINITVAL"));
+                _cbiDeclValue.Click += new EventHandler(_OnCmdDeclValue);
+                Menu.MenuItems.Add(_cbiDeclValue);
 
 
 
                 ActionItemEnabled = true;
                 CancelItemEnabled = true;
                 Text = _tpsRM.GetString("VIEWRDA_TXT_DATADECL");
-                base.Icon = this._tpsRM.GetImage("tpu-" + "rapidData" + "16.png");
+                base.Icon = this._tpsRM.GetImage("tpu-rapidData16.png");
             }
             catch (Exception ex) { ExceptionHelp.GenerateException(this, "_createControls", ex); }
         }
@@ -681,11 +681,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 GetInternalData(dtParUrl, out dtTask, out dtModule, out dtRoutine);
 
                 //Dont check for global dt/rd
-                String isGlobalDt = $"RAPID/{arr[0].Name}";
-                String isSysGlobalDt = $"RAPID/{dtTask}/#SYS/{arr[0].Name}";
+                String globalDtUrl = $"RAPID/{arr[0].Name}";
+                String sysGlobalDtUrl = $"RAPID/{dtTask}/#SYS/{arr[0].Name}";
                 // Data types declared at the RAPID root or under the task's #SYS branch are
                 // visible everywhere, so no module comparison is made for them.
-                if (isGlobalDt == arr[0].Url || isSysGlobalDt == arr[0].Url)
+                if (globalDtUrl == arr[0].Url || sysGlobalDtUrl == arr[0].Url)
                     return true;
 
                 RobSymbolDynamic dtScope = _rapid.GetRobSymbolDynamic(dtParUrl);
@@ -1022,9 +1022,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // deleted it while this view was hidden.
                 if (!_newRadidData)
                 {
-                    RapidDataInfo rdTmp = RapidDataInfo.CreateFromUrl(_rapidData.RapidDataInfo.CompleteUrl);
+                    RapidDataInfo currentInfo = RapidDataInfo.CreateFromUrl(_rapidData.RapidDataInfo.CompleteUrl);
                     // An Unknown symbol type means the data no longer exists.
-                    if (rdTmp.SymbolType == SymbolType.Unknown)//Not existing
+                    if (currentInfo.SymbolType == SymbolType.Unknown)//Not existing
                     {
                         GTPUMessageBox.Show(_activeControl, new MessageBoxEventHandler(_onDataNoLongerExistAnswer),
                             string.Format(_tpsRM.GetString("VIEWRDA_TXT_DELBYOTHERCL"), _rapidData.Name),
@@ -1120,7 +1120,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // such data is declared at module level.
                 _cbRoutines.Enabled = ((_cbDeclType.SelectedItem).ToString() !=
                                         _tpsRM.GetString("VIEWRDA_TXT_PERSISTENT")) &&
-                                        !(_cbScope.SelectedItem == (object)_ciTask);
+                                        !(_cbScope.SelectedItem == _ciTask);
             }
             catch (Exception ex)
             {
@@ -1224,16 +1224,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 ActionItem.Enabled = true;
-                String moduleURl = (String)((ComboItem)_cbModules.SelectedItem).Tag;
+                String moduleUrl = (String)((ComboItem)_cbModules.SelectedItem).Tag;
                 // The module may have been removed since the list was built; in that case an error
                 // is shown and the dialog cancels.
-                if (RapidObjectExist(moduleURl))
+                if (RapidObjectExist(moduleUrl))
                 {
-                    UpdateRoutines(moduleURl, "");
+                    UpdateRoutines(moduleUrl, "");
                 }
                 else
                 {
-                    GTPUMessageBox.Show(this, new MessageBoxEventHandler(onUnExcpectedErrorAnswer),
+                    GTPUMessageBox.Show(this, new MessageBoxEventHandler(onUnexpectedErrorAnswer),
                         _tpsRM.GetString("COMMON_TXT_UNEXPECTEDTITLE"),
                         _tpsRM.GetString("VIEWRDA_TXT_ADDDATADEC"),
                         MessageBoxIcon.Error, MessageBoxButtons.OK);
@@ -1242,14 +1242,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             catch (Exception ex) { ExceptionHelp.HandleException(this, "_cbModules_SelectedIndexChanged", ex); }
         }
 
-        private void onUnExcpectedErrorAnswer(Object sender, MessageBoxEventArgs e)		
+        private void onUnexpectedErrorAnswer(Object sender, MessageBoxEventArgs e)		
         {
             try
             {
                 // Cancels with null sender and arguments, unlike the other callers.
                 CancelItem_Click(null, null);
             }
-            catch (Exception ex) { ExceptionHelp.HandleException(this, "onUnExcpectedErrorAnswer", ex); }
+            catch (Exception ex) { ExceptionHelp.HandleException(this, "onUnexpectedErrorAnswer", ex); }
         }
 
         private void _onBtSizeClick(object sender, EventArgs e)
@@ -1318,15 +1318,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _btSize.Enabled = bEnable;
                 // An initial value can only be edited for non-array data whose type allows it; the
                 // menu item is removed entirely rather than just disabled when not allowed.
-                _cbiDelcValue.Enabled = !bEnable && _bInitialValPossible;
+                _cbiDeclValue.Enabled = !bEnable && _bInitialValPossible;
 
-                if (_cbiDelcValue.Enabled && !Menu.MenuItems.Contains(this._cbiDelcValue))
+                if (_cbiDeclValue.Enabled && !Menu.MenuItems.Contains(this._cbiDeclValue))
                 {
-                    this.Menu.MenuItems.Add(this._cbiDelcValue);
+                    this.Menu.MenuItems.Add(this._cbiDeclValue);
                 }
-                else if (!_cbiDelcValue.Enabled && this.Menu.MenuItems.Contains(this._cbiDelcValue))
+                else if (!_cbiDeclValue.Enabled && this.Menu.MenuItems.Contains(this._cbiDeclValue))
                 {
-                    this.Menu.MenuItems.Remove(this._cbiDelcValue);
+                    this.Menu.MenuItems.Remove(this._cbiDeclValue);
                 }
                 
                 // Each dimension entry keeps its own sizes in Tag, so switching ranks shows the
@@ -1574,30 +1574,30 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // New data has nothing on the controller to delete.
                         if (!_newRadidData)//IF new RD we shouldn't delete
                         {
-                            RapidData _rapidDataTmp = null;
+                            RapidData oldRapidData = null;
                             bool oldDeleted = false;
                             try
                             {
-                                String prnt = "";
+                                String oldParentUrl = "";
 
                                 if (_rapidData is RapidArrayData)
                                 {
-                                    _rapidDataTmp = new RapidArrayData(_rapidData.RapidDataInfo);
+                                    oldRapidData = new RapidArrayData(_rapidData.RapidDataInfo);
                                 }
                                 else
                                 {
-                                    _rapidDataTmp = new RapidData(_rapidData.RapidDataInfo);
+                                    oldRapidData = new RapidData(_rapidData.RapidDataInfo);
                                 }
                                 // The old declaration is deleted through a copy rooted at its own
                                 // module URL, so the edited parent on _rapidData is not what gets
                                 // deleted.
-                                _rapidDataTmp.ParentUrl = _rapidDataTmp.RapidDataInfo.ModuleUrl;
-                                prnt = _rapidDataTmp.ParentUrl;
-                                _rapidDataTmp.Delete(true);
+                                oldRapidData.ParentUrl = oldRapidData.RapidDataInfo.ModuleUrl;
+                                oldParentUrl = oldRapidData.ParentUrl;
+                                oldRapidData.Delete(true);
                                 oldDeleted = true;
                                 // Deleting a persistent changes the module's persistent data, so a
                                 // running program is synchronized again right after the delete.
-                                SyncPers(prnt);
+                                SyncPers(oldParentUrl);
 
                                 RapidData rd;
                                 if (_rapidData is RapidArrayData)
@@ -1608,7 +1608,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     rd = new RapidArrayData(_rapidData.RapidDataInfo.DataType,
                                         String.Format("{0}/{1}", DclBase.ControllerUrl, (this._cbRoutines.SelectedIndex > 0 ? (String)((ComboItem)_cbRoutines.SelectedItem).Tag : (String)((ComboItem)_cbModules.SelectedItem).Tag)),
                                         (int[])((ComboItem)_cbDim.SelectedItem).Tag);
-                                    ((RapidArrayData)rd).ParentUrl = this._cbRoutines.SelectedIndex > 0 ? (String)((ComboItem)_cbRoutines.SelectedItem).Tag : (String)((ComboItem)_cbModules.SelectedItem).Tag;
+                                    rd.ParentUrl = this._cbRoutines.SelectedIndex > 0 ? (String)((ComboItem)_cbRoutines.SelectedItem).Tag : (String)((ComboItem)_cbModules.SelectedItem).Tag;
                                 }
                                 else
                                 {
@@ -1644,15 +1644,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                             finally
                             {
-                                if (_rapidDataTmp != null)
-                                    _rapidDataTmp.Dispose();
-                                _rapidDataTmp = null;
+                                if (oldRapidData != null)
+                                    oldRapidData.Dispose();
+                                oldRapidData = null;
                             }
                         }
                     }
 
                     //Check if initial value should be written when its a declaration
-                    RapidData.ValueType jobbigValue = RapidData.ValueType.Declaration;
+                    RapidData.ValueType valueType = RapidData.ValueType.Declaration;
                     // When an existing persistent's value was not edited, its current initial
                     // value is written back, so the rewrite does not reset it to the declared
                     // default.
@@ -1671,7 +1671,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     // The write happens in a separate dialog; this dialog only closes once that
                     // dialog reports OK in Write_Close.
-                    TpsCtrlRapidDataWrite dataWrite = new TpsCtrlRapidDataWrite(_rapidData, _rapid_data_value, jobbigValue);
+                    TpsCtrlRapidDataWrite dataWrite = new TpsCtrlRapidDataWrite(_rapidData, _rapid_data_value, valueType);
                     dataWrite.Closed += new EventHandler(Write_Close);
                     dataWrite.ShowMe(this);
                 }
@@ -1684,7 +1684,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch
             {
-                GTPUMessageBox.Show(this, new MessageBoxEventHandler(onUnExcpectedErrorAnswer), _tpsRM.GetString("VIEWRDA_TXT_DATADECINVAL"),
+                GTPUMessageBox.Show(this, new MessageBoxEventHandler(onUnexpectedErrorAnswer), _tpsRM.GetString("VIEWRDA_TXT_DATADECINVAL"),
                     _tpsRM.GetString("VIEWRDA_TXT_RDATAHANDLINGERRORTITLE"),
                     MessageBoxIcon.Error, MessageBoxButtons.OK);
             }
