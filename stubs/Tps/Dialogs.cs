@@ -177,15 +177,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         private static DialogResult[] Answers(MessageBoxButtons buttons)
         {
-            switch (buttons)
-            {
-                case MessageBoxButtons.OKCancel: return new[] { DialogResult.OK, DialogResult.Cancel };
-                case MessageBoxButtons.YesNo: return new[] { DialogResult.Yes, DialogResult.No };
-                case MessageBoxButtons.YesNoCancel: return new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel };
-                case MessageBoxButtons.RetryCancel: return new[] { DialogResult.Retry, DialogResult.Cancel };
-                case MessageBoxButtons.AbortRetryIgnore: return new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore };
-                default: return new[] { DialogResult.OK };
-            }
+            // The library asks only for OK and YesNo boxes.
+            return buttons == MessageBoxButtons.YesNo
+                ? new[] { DialogResult.Yes, DialogResult.No }
+                : new[] { DialogResult.OK };
         }
     }
 
